@@ -5,6 +5,7 @@ using Avalonia.Data.Core.Plugins;
 using System;
 using System.Linq;
 using Avalonia.Markup.Xaml;
+using IPPPrint.ViewModels;
 
 namespace IPPPrint
 {
@@ -37,7 +38,7 @@ namespace IPPPrint
                 BindingPlugins.DataValidators.RemoveAt(0);
                 desktop.MainWindow = new MainWindow
                 {
-                    DataContext = new MainWindowViewModel(),
+                    DataContext = new MainViewViewModel(),
                 };
             }
             base.OnFrameworkInitializationCompleted();

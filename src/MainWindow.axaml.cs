@@ -1,4 +1,6 @@
 using Avalonia.Controls;
+using System;
+using System.IO;
 
 namespace IPPPrint
 {
@@ -9,6 +11,14 @@ namespace IPPPrint
             InitializeComponent();
             // Runs only after the window's XAML has been loaded.
             InitializeLog();
+        }
+
+        /// <summary>
+        /// Opens the program's log file, IPPPrint.log in the program's folder, for Logger.
+        /// </summary>
+        private void InitializeLog()
+        {
+            Logger.Output = new StreamWriter(Path.Combine(AppContext.BaseDirectory, "IPPPrint.log"), true) { AutoFlush = true };
         }
     }
 }

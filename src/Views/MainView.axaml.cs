@@ -187,12 +187,12 @@ namespace IPPPrint.Views
          
             var client = new SharpIppClient();
             IppPrintUri = "ipp://" + textBoxIP.Text + ":631/ipp/print";
-            var printerUri = new Uri(IppPrintUri);
             CancellationTokenSource cancelTokenSource = new CancellationTokenSource();
             CancellationToken token = cancelTokenSource.Token;
             
             try
             {
+                var printerUri = new Uri(IppPrintUri);
                 var result = client.GetPrinterAttributesAsync(
                     new GetPrinterAttributesRequest
                     {
