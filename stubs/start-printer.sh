@@ -9,7 +9,10 @@ spool=/tmp/ippprint-spool
 mkdir -p /run/dbus "$spool"
 pgrep -x dbus-daemon > /dev/null || { rm -f /run/dbus/pid; dbus-daemon --system --fork; }
 pgrep -x avahi-daemon > /dev/null || { rm -f /run/avahi-daemon/pid; avahi-daemon -D --no-drop-root --no-rlimits; }
-pkill -x ippeveprinter || true
+# An earlier printer must have let go of port 631 before the new one starts.
+if pkill -x ippeveprinter; then
+    while pgrep -x ippeveprinter > /dev/null; do sleep 0.1; done
+fi
 nohup ippeveprinter -a "$here/printer.conf" -n localhost -p 631 -d "$spool" -k -c "$here/print-command.sh" "Test Printer" \
     > /tmp/ippeveprinter.log 2>&1 &
 for i in $(seq 50); do

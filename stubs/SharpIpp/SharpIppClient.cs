@@ -79,8 +79,8 @@ namespace SharpIpp
         public async Task PrintJobAsync(PrintJobRequest request, CancellationToken cancellationToken = default)
         {
             var body = Begin(IppVersion.V1_1, 0x0002, request.PrinterUri);
-            var job = request.NewJobAttributes ?? new NewJobAttributes();
-            var document = request.DocumentAttributes ?? new DocumentAttributes();
+            var job = request.NewJobAttributes;
+            var document = request.DocumentAttributes;
             WriteText(body, Name, "job-name", job.JobName);
             if (job.IppAttributeFidelity.HasValue)
             {

@@ -123,7 +123,8 @@ namespace IPPPrint.Tests
         public void PrintSendsTheFileWithTheChosenOptions()
         {
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pdf");
-            File.WriteAllText(file, $"%PDF-1.4\n% {Guid.NewGuid()}\n%%EOF\n");
+            var text = $"%PDF-1.4\n% {Guid.NewGuid()}\n%%EOF\n";
+            File.WriteAllText(file, text);
             Connect("127.0.0.1");
             Find<TextBox>("textBoxFile").Text = file;
             Find<TextBox>("editCopies").Text = "2";
@@ -140,7 +141,7 @@ namespace IPPPrint.Tests
             WaitFor(() => LogLines.Length >= 3);
 
             Assert.Equal("Success!", LogLines[2]);
-            var job = Directory.GetFiles(SpoolDirectory, "*.pdf").Single(f => File.ReadAllText(f) == File.ReadAllText(file));
+            var job = Directory.GetFiles(SpoolDirectory, "*.pdf").Single(f => File.ReadAllText(f) == text);
             // The printer's print command writes the job's attributes beside its document.
             var output = Path.ChangeExtension(job, ".prn");
             WaitFor(() => File.Exists(output) && new FileInfo(output).Length > 0);
