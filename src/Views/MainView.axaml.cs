@@ -55,7 +55,7 @@ namespace IPPPrint.Views
 
                 // The stream must stay open until PrintJobAsync completes, because the request
                 // reads from it. A missing file throws here.
-                using (var documentStream = File.Open(textBoxFile.Text,FileMode.Open))
+                using (var documentStream = File.Open(textBoxFile.Text,FileMode.Open,FileAccess.Read,FileShare.ReadWrite))
                 {
                     // int.Parse throws on empty or non-numeric copies text. IppAttributeFidelity
                     // false lets the printer substitute attributes it doesn't support instead of
@@ -87,19 +87,18 @@ namespace IPPPrint.Views
                             PrintScaling = (PrintScaling)comboScaling.SelectedItem,
                         },
                     };
-                    // Only "start-end" with exactly two parts is used, so "2-5" gives Range(2, 5).
-                    // "3" or "1-2-3" sends no range. Non-numeric parts are logged, and the job
-                    // still prints without a range.
+                    // "2-5" gives Range(2, 5) and "3" gives Range(3, 3). An empty box or "1-2-3"
+                    // sends no range. Non-numeric parts are logged, and nothing is printed.
                     if (editPageRange.IsEnabled == true)
                     {
                         try
                         {
                             string[] rangeParts = editPageRange.Text.Split('-');
 
-                            if (rangeParts.Length == 2)
+                            if (rangeParts.Length == 2 || (rangeParts.Length == 1 && rangeParts[0] != ""))
                             {
                                 int start = Convert.ToInt32(rangeParts[0]);
-                                int end = Convert.ToInt32(rangeParts[1]);
+                                int end = Convert.ToInt32(rangeParts[rangeParts.Length - 1]);
 
                                 printJobRequest.NewJobAttributes.PageRanges = new Range[] { new Range(start, end) };
                             }
@@ -107,6 +106,7 @@ namespace IPPPrint.Views
                         catch (Exception ex)
                         {
                             Log(ex.Message);
+                            return;
                         }
                     }
                     
@@ -308,9 +308,9 @@ namespace IPPPrint.Views
                     lableInfo.Content = PrinterAttributesResponse.PrinterInfo;
                     lableCopyrange.Content = PrinterAttributesResponse.CopiesSupported.ToString();
 
-                    // The page range box is enabled only when the printer reports color. Otherwise
-                    // it is cleared and disabled, and Print sends no range.
-                    if (colorsupprt)
+                    // The page range box is enabled only when the printer reports page ranges.
+                    // Otherwise it is cleared and disabled, and Print sends no range.
+                    if (PrinterAttributesResponse.PageRangesSupported == true)
                     {
                         editPageRange.IsEnabled = true;
                     }

@@ -26,6 +26,7 @@ namespace SharpIpp.Models
         public IppStatusCode StatusCode { get; set; }
         public string[] DocumentFormatSupported { get; set; }
         public bool? ColorSupported { get; set; }
+        public bool? PageRangesSupported { get; set; }
         public Sides[] SidesSupported { get; set; }
         public Sides? SidesDefault { get; set; }
         public int? CopiesDefault { get; set; }

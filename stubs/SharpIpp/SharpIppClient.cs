@@ -53,6 +53,7 @@ namespace SharpIpp
                 StatusCode = status,
                 DocumentFormatSupported = Read("document-format-supported", Encoding.UTF8.GetString),
                 ColorSupported = First(Read("color-supported", v => v[0] != 0)),
+                PageRangesSupported = First(Read("page-ranges-supported", v => v[0] != 0)),
                 SidesSupported = Keywords<Sides>("sides-supported"),
                 SidesDefault = First(Keywords<Sides>("sides-default")),
                 CopiesDefault = First(Read("copies-default", v => ReadInt(v, 0))),

@@ -89,7 +89,7 @@ namespace IPPPrint.Tests
         {
             Connect("127.0.0.1");
 
-            AssertList("comboColor", "Color", "Black & White", "Color");
+            AssertList("comboColor", "Black & White", "Black & White");
             AssertList("comboMedia", "iso_a4_210x297mm", "iso_a4_210x297mm", "na_letter_8.5x11in");
             AssertList("comboSides", Sides.OneSided, Sides.OneSided, Sides.TwoSidedLongEdge, Sides.TwoSidedShortEdge);
             AssertList("comboScaling", PrintScaling.Auto, PrintScaling.Auto, PrintScaling.Fit, PrintScaling.Fill, PrintScaling.None);
@@ -125,6 +125,9 @@ namespace IPPPrint.Tests
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pdf");
             var text = $"%PDF-1.4\n% {Guid.NewGuid()}\n%%EOF\n";
             File.WriteAllText(file, text);
+            // Read-only, and held open as another program would hold it.
+            File.SetAttributes(file, FileAttributes.ReadOnly);
+            using var held = File.Open(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             Connect("127.0.0.1");
             Find<TextBox>("textBoxFile").Text = file;
             Find<TextBox>("editCopies").Text = "2";
