@@ -305,8 +305,8 @@ namespace IPPPrint.Views
                     
                     comboQuality.SelectedItem = PrinterAttributesResponse.PrintQualityDefault;
 
-                    lableInfo.Content = PrinterAttributesResponse.PrinterInfo;
-                    lableCopyrange.Content = PrinterAttributesResponse.CopiesSupported.ToString();
+                    labelInfo.Content = PrinterAttributesResponse.PrinterInfo;
+                    labelCopyRange.Content = PrinterAttributesResponse.CopiesSupported.ToString();
 
                     // The page range box is enabled only when the printer reports page ranges.
                     // Otherwise it is cleared and disabled, and Print sends no range.

@@ -98,8 +98,8 @@ namespace IPPPrint.Tests
             var dpi600 = new Resolution(600, 600, ResolutionUnit.DotsPerInch);
             AssertList("comboResolution", dpi600, new Resolution(300, 300, ResolutionUnit.DotsPerInch), dpi600);
             AssertList("comboQuality", PrintQuality.Normal, PrintQuality.Draft, PrintQuality.Normal, PrintQuality.High);
-            Assert.Equal("Test Printer", Find<Label>("lableInfo").Content);
-            Assert.Equal("1-99", Find<Label>("lableCopyrange").Content);
+            Assert.Equal("Test Printer", Find<Label>("labelInfo").Content);
+            Assert.Equal("1-99", Find<Label>("labelCopyRange").Content);
             Assert.Equal("1", Find<TextBox>("editCopies").Text);
             Assert.True(Find<TextBox>("editPageRange").IsEnabled);
         }
