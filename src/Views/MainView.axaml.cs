@@ -129,23 +129,23 @@ namespace IPPPrint.Views
         private async  void Button_Click_Select(object sender, RoutedEventArgs e)
         {
             var topLevel = TopLevel.GetTopLevel(this);
-            List<FilePickerFileType> l = new List<FilePickerFileType> { };
+            List<FilePickerFileType> fileTypes = new List<FilePickerFileType> { };
             string all = "*.*";
             if (DocumentFormatSupported != null)
             {
-                foreach (string file in DocumentFormatSupported)
+                foreach (string mimeType in DocumentFormatSupported)
                 {
-                    string[] extensions = MimeMapping.MimeUtility.GetExtensions(file);
+                    string[] extensions = MimeMapping.MimeUtility.GetExtensions(mimeType);
                     if (extensions == null)
                     {
-                        l.Add(new FilePickerFileType(file)
+                        fileTypes.Add(new FilePickerFileType(mimeType)
                         {
                             Patterns = new List<string> { "*.*" }
                         });
                     }
                     else
                     {
-                        l.Add(new FilePickerFileType(file)
+                        fileTypes.Add(new FilePickerFileType(mimeType)
                         {
                             Patterns = new List<string> (extensions.Select(s => "*." + s))
                         });
@@ -154,7 +154,7 @@ namespace IPPPrint.Views
             }
             else
             {
-                l.Add(new FilePickerFileType(all)
+                fileTypes.Add(new FilePickerFileType(all)
                 {
                     Patterns = new List<string> { all }
                 });
@@ -164,7 +164,7 @@ namespace IPPPrint.Views
             {
                 Title = "Open Print File",
                 AllowMultiple = false, // 设置为true以允许多选
-                FileTypeFilter =  l.AsReadOnly()
+                FileTypeFilter =  fileTypes.AsReadOnly()
             };
 
             // 打开文件选择对话框并等待用户选择
@@ -252,9 +252,9 @@ namespace IPPPrint.Views
                     }
 
                     // A null ColorSupported counts as no color.
-                    var colorsupprt= PrinterAttributesResponse.ColorSupported != null
+                    var colorSupported= PrinterAttributesResponse.ColorSupported != null
                         && PrinterAttributesResponse.ColorSupported == true;
-                    string[] colormodesupported = colorsupprt ? new String[] { "Black & White", "Color" } : new String[] { "Black & White" };
+                    string[] colormodesupported = colorSupported ? new String[] { "Black & White", "Color" } : new String[] { "Black & White" };
                     comboColor.ItemsSource = colormodesupported;
                     if (colormodesupported.Length == 2)
                     {
